@@ -418,14 +418,14 @@ namespace Evroria.IxraRix
              * Prepare for as SOAP cycle 
              */
             this.session                       = new EvroriaSession();
-            this.session.SoapSessionCmd        = cmd;
+            this.session.command               = cmd;
             
             /**
              * Validate command input
              */
             // Validate special input for cmd: GetDocumentsOfType
             if (cmd == SoapCommand.GetDocumentsOfType) {
-                this.session.SetCmdDocTType(cmdEDocType);
+                this.session.SetCmdDocType(cmdEDocType);
                 
                 if (!EvroriaValidator.IsValidEDocType(this.session.CmdDocTType)) {
                     this.session.ResultText = Utility.CreateMessage(101, this.session.CmdDocTType);
@@ -481,7 +481,7 @@ namespace Evroria.IxraRix
             if (!BeginSoapCycle(cmd, docType)) { return this.session; }
 
             // Command init
-            SoapCommandBody cmdBody = new SoapCommandBody(cmd, this.SoapUsername, this.SoapPassword, docType);
+            SoapEnvelope cmdBody = new SoapEnvelope(cmd, this.SoapUsername, this.SoapPassword, docType);
 
             //  Command execution (where assignment occurs in this case)
             this.session.SetSoapRequestEnvelope(cmdBody.GetSoapEnvelope());
@@ -493,7 +493,7 @@ namespace Evroria.IxraRix
                 return this.session;
             }
             
-            if (cmdResponse.GetRxDocuments() == null) {
+            if (cmdResponse.Attachments == null) {
             	this.session.ResultText = Utility.CreateMessage(252);
             	return this.session;
             }
@@ -502,8 +502,8 @@ namespace Evroria.IxraRix
             int totalDocs = 0;
             // A missing or non-numeric TotalDocsAvailable parses to 0, so it reports that no more
             // documents are available.
-            int.TryParse(cmdResponse.GetResponseParams().GetParamValue(Resources.KEY_ResponseParam_TotalDocsAvailable, true), out totalDocs);
-            this.session.SetMoreDocsAvailable(totalDocs > 0);
+            int.TryParse(cmdResponse.HttpHeaders.GetHeaderValue(Resources.KEY_ResponseParam_TotalDocsAvailable, true), out totalDocs);
+            this.session.SetHasMoreDocuments(totalDocs > 0);
                     
             /**
              * Extract available XML documents
@@ -515,32 +515,32 @@ namespace Evroria.IxraRix
             // line.
             this.dv.TrackHistory = false;   // No need to log history for each iteration
             
-            foreach (RxDocument rxDoc in cmdResponse.GetRxDocuments())
+            foreach (SoapMimeAttachment rxDoc in cmdResponse.Attachments)
             {
                 iterCounter++;
                 // Validate required element values
-                if (Utility.IsEmpty(rxDoc.GetDocType()) || Utility.IsEmpty(rxDoc.GetDocTid())) {
+                if (Utility.IsEmpty(rxDoc.TType) || Utility.IsEmpty(rxDoc.TID)) {
                     this.session.ResultText = Utility.CreateMessage(220, iterCounter);
                     extractStatus           = false;
                     break;
                 }
                     
                 
-                EvroriaDocument T = new EvroriaDocument(rxDoc.GetDocType());
+                EvroriaDocument T = new EvroriaDocument(rxDoc.TType);
                 int tmp = 0;
                 // The document id must parse as an int. A value such as "12a" or one beyond Int32
                 // range stops extraction with message 221, which reports the 1-based position of
                 // the document.
-                if (!int.TryParse(rxDoc.GetDocTid(), out tmp)) {
-                    this.session.ResultText = Utility.CreateMessage(221, rxDoc.GetDocTid(), iterCounter);
+                if (!int.TryParse(rxDoc.TID, out tmp)) {
+                    this.session.ResultText = Utility.CreateMessage(221, rxDoc.TID, iterCounter);
                     extractStatus           = false;
                     break;
                 }
-                T.SetDocTid(tmp);
-                T.SetDocChar(rxDoc.GetDocChar());
-                T.SetDocFCont(rxDoc.GetDocBody());
-               	T.SetDocTID(rxDoc.GetDocTID());
-               	T.SetDocTRefID(rxDoc.GetDocTRefID());
+                T.SetDocId(tmp);
+                T.SetCharSet(rxDoc.Charset);
+                T.SetFileContent(rxDoc.Content);
+               	T.SetFileName(rxDoc.TFileName);
+               	T.SetContentType(rxDoc.ContentType);
                	
                 /**
                  * Validation (if enabled)
@@ -592,7 +592,7 @@ namespace Evroria.IxraRix
             /**
              * Command init and execution
              */
-            SoapCommandBody cmdBody = new SoapCommandBody(SoapCommand.MarkReceived, this.SoapUsername, this.SoapPassword, null);
+            SoapEnvelope cmdBody = new SoapEnvelope(SoapCommand.MarkReceived, this.SoapUsername, this.SoapPassword, null);
             
             
             cmdBody.SetSendDocumentParameters(null, docID, null, null);
@@ -671,7 +671,7 @@ namespace Evroria.IxraRix
             // A new session is created so no state is carried over from an earlier cycle. No
             // request is sent.
             this.session                       = new EvroriaSession();
-            this.session.SoapSessionCmd        = SoapCommand.SendDocument;
+            this.session.command               = SoapCommand.SendDocument;
             this.session.ResultText            = Utility.CreateMessage(102, dv.LastValidationErrors);
             return this.session;
         }
@@ -685,7 +685,7 @@ namespace Evroria.IxraRix
             /**
              * Command init 
              */
-            SoapCommandBody cmdBody = new SoapCommandBody(SoapCommand.SendDocument, this.SoapUsername, this.SoapPassword, TD.LastValidationEDocType);
+            SoapEnvelope cmdBody = new SoapEnvelope(SoapCommand.SendDocument, this.SoapUsername, this.SoapPassword, TD.LastValidationEDocType);
             
             cmdBody.SetSendDocumentParameters(TD.LastValidationEDocType, 0, fileName, Resources.KEY_AttrDocTRefId_default_value);
             
@@ -734,7 +734,7 @@ namespace Evroria.IxraRix
             DoSoapRequest(soapAction, Encoding.UTF8.GetBytes(T.ToString()), false);
             // Flag the session if the request succeeded with the expected receipt status
             if (this.session.ResultStatus == -1 && this.session.SoapResponseTStatus == Resources.SendDocuments_SOAP_KVITTERINGSTATUS_XKVITTERingStatus) {
-                this.session.SetCollectedDocuments(true);
+                this.session.SetDocumentRejected(true);
             }
             
             // Return session data
@@ -785,7 +785,7 @@ namespace Evroria.IxraRix
             foreach (string key in req.Headers.AllKeys) {
                 this.session.SetHttpRequestHeaders(this.session.HttpRequestHeaders + string.Format(Resources.HTTP_RequestHeader_NameValuePair, key, req.Headers[key]));
             }
-            this.session.SetHttpRequestBody(Encoding.UTF8.GetString(requestBody));
+            this.session.SetHttpRequestText(Encoding.UTF8.GetString(requestBody));
             
             /**
              * Write request
@@ -860,20 +860,20 @@ namespace Evroria.IxraRix
             SoapCommandResponse T = new SoapCommandResponse(res);
             res.Close();
             
-            this.session.SetHttpResponseText(T.GetResponseBodyMIMEHeaderValues());
-            this.session.SetSoapResponseBody(T.GetResponseBody());
+            this.session.SetHttpResponseText(T.HttpResponseText);
+            this.session.SetSoapResponseEnvelope(T.EnvelopeText);
             
             /**
              * Finalize
              */
-            if (T.HasSoapFaultMessage()) {
-            	this.session.ResultText = Utility.CreateMessage(210, T.GetSoapFaultMessage());
+            if (T.IsParseFailed) {
+            	this.session.ResultText = Utility.CreateMessage(210, T.ParseError);
             	return null;
             }
             
             this.session.ResultStatus = -1;
-            this.session.SetSoapResponseTStatus(T.SoapResponse.ReceiptStatus);
-            this.session.SetSoapResponseTMessage(T.SoapResponse.ReceiptMessage);
+            this.session.SetSoapResponseStatus(T.Envelope.TStatus);
+            this.session.SetSoapResponseMessage(T.Envelope.TMessage);
             
             int tStatus = 0;
             if (!int.TryParse(this.session.SoapResponseTStatus, out tStatus)) {

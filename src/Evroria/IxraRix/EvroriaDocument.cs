@@ -199,7 +199,7 @@ namespace Evroria.IxraRix
             // A name rejected by InputChecks.IsValidCharSet is ignored without any error. The
             // previous value, initially Enc.UTF8, stays in effect for every later decode and
             // encode.
-            if (!InputChecks.IsValidCharSet(charSet)) { return; }
+            if (!Utility.IsValidCharset(charSet)) { return; }
             this.m_sDocCharSet = charSet;
         }
 
@@ -251,17 +251,17 @@ namespace Evroria.IxraRix
         {
             // Input checks run before any parsing or file access. An empty path fails at once, an
             // empty charset falls back to UTF-8, and only a non-empty unsupported charset fails.
-            if (InputChecks.IsNullOrEmpty(filePath))
+            if (Utility.IsEmpty(filePath))
             {
                 this.setSaveToFileError("The Empty value (or a null value) was specified for the filePath parameter.");
                 return false;
             }
-            if (InputChecks.IsNullOrEmpty(charSet))
+            if (Utility.IsEmpty(charSet))
             {
                 charSet = Enc.UTF8;
             }
             else
-            {   if (!InputChecks.IsValidCharSet(charSet))
+            {   if (!Utility.IsValidCharset(charSet))
                 {
                     this.setSaveToFileError(string.Format("The charSet '{0}' is not supported by this method.", charSet));
                     return false;

@@ -29,7 +29,7 @@ namespace Evroria.IxraRix
         /// <summary>Describes the command that generated this result</summary>
         internal SoapCommand command;
         /// <summary>If there was an error, contains details about this error</summary>
-        internal EvroriaError error;
+        internal Error ResultText;
         /// <summary>Command result status code</summary>
         internal int resultStatus = -5;
         /// <summary>The document type id specified as input in requests like IEvroriaChannel.GetDocuments(string)</summary>
@@ -85,7 +85,7 @@ namespace Evroria.IxraRix
             // enumerated from the old cursor position unless ResetDocumentEnum is called.
             this.m_sDocuments.Clear();
         }
-        internal void AddWarning(string warning)
+        internal void AddMessage(string warning)
         {
             this.m_sCmdRespTWarnings.Add(warning);
         }
@@ -113,6 +113,7 @@ namespace Evroria.IxraRix
         public int ResultStatus
         {
             get { return this.resultStatus; }
+            internal set { this.resultStatus = value; }
         }
         
 
@@ -124,8 +125,8 @@ namespace Evroria.IxraRix
             {
                 // Without an error object the session reports code 0 and an empty message.
                 // DocumentStatusRecap relies on this, because it calls ErrorMessage.EndsWith.
-                if (this.error == null) { return 0; }
-                return this.error.GetCode();
+                if (this.ResultText == null) { return 0; }
+                return this.ResultText.Number;
             }
         }
         /// <summary>Error message</summary>
@@ -133,8 +134,8 @@ namespace Evroria.IxraRix
         {
             get
             {
-                if (this.error == null) { return String.Empty; }
-                return this.error.GetMessage();
+                if (this.ResultText == null) { return String.Empty; }
+                return this.ResultText.Message;
             }
         }
 

@@ -48,7 +48,7 @@ namespace Evroria.IxraRix
             // static XmlSchema.
             if (EDOC_SCHEMA==null)
             {
-                using (StringReader content = new System.IO.StringReader(EmbeddedResources.EDocSchemaContent))
+                using (StringReader content = new System.IO.StringReader(Properties.Resources.eDocSchema))
                 {   EvroriaValidator.EDOC_SCHEMA = XmlSchema.Read(content, null);
                 }
             }
@@ -106,7 +106,7 @@ namespace Evroria.IxraRix
 
             this.LastValidationReset();
 
-            if (InputChecks.IsNullOrEmpty(docFilePath))
+            if (Utility.IsEmpty(docFilePath))
             {
                 this.m_sLastValidationErrors.Add("The Empty value (or a null value) was specified for the docFilePath parameter.");
                 return false;
@@ -137,7 +137,7 @@ namespace Evroria.IxraRix
         {
             this.LastValidationReset();
             
-            if (InputChecks.IsNullOrEmpty(docText))
+            if (Utility.IsEmpty(docText))
             {
                 this.m_sLastValidationErrors.Add("The Empty value (or a null value) was specified for the docText parameter.");
                 return false;
@@ -159,16 +159,16 @@ namespace Evroria.IxraRix
                 return false;
             }
 
-            if (InputChecks.IsNullOrEmpty(charSet))
+            if (Utility.IsEmpty(charSet))
             {
                 // When the caller gives no charset, InputChecks.GetByteArrayCharSet looks for one
                 // in the content, and UTF-8 is used when none is found.
-                charSet = InputChecks.GetByteArrayCharSet(docContent);
+                charSet = Utility.DetectXmlEncoding(docContent);
                 if (charSet==null)
                 {   charSet = Enc.UTF8;
                 }
             }
-            if (!InputChecks.IsValidCharSet(charSet))
+            if (!Utility.IsValidCharset(charSet))
             {
                 this.m_sLastValidationErrors.Add(string.Format("The charSet '{0}' is not supported by this validator.", charSet));
                 return false;
@@ -224,6 +224,7 @@ namespace Evroria.IxraRix
                     // This runs only when parsing and the type check succeed. It changes only the
                     // in-memory copy, and it is what sets documentCharSet.
                     this.FixXmlDocHeaders(xmlDoc);
+                    this.DocFileContent = Utility.GetXmlText(xmlDoc);
                 }
                 catch (XmlException exc)
                 {
@@ -310,7 +311,7 @@ namespace Evroria.IxraRix
             XmlDocument xmlSchema = new XmlDocument();
             // The schema text is parsed again as a plain XML document, separately from the
             // compiled XmlSchema, so its elements' attributes can be read with XPath.
-            xmlSchema.LoadXml(EmbeddedResources.EDocSchemaContent);
+            xmlSchema.LoadXml(Properties.Resources.eDocSchema);
             XmlNamespaceManager namespaceManager = new XmlNamespaceManager(xmlSchema.NameTable);
             // XPath needs a registered prefix to address elements in the schema namespace; without
             // it the query would match nothing.
@@ -349,7 +350,7 @@ namespace Evroria.IxraRix
 
         /// <summary>Returns current electronic document schema definition string</summary>
         public string EDocSchemaDef
-        {   get { return EmbeddedResources.EDocSchemaContent; }
+        {   get { return Properties.Resources.eDocSchema; }
         }
         /// <summary>Returns current electronic document schema version string</summary>
         public string EDocSchemaVer

@@ -62,7 +62,7 @@ namespace Evroria.IxraRix
         }
 
         /// <summary>For SendDocument and MarkReceived commands</summary>
-        public void AddDocumentInfo(string docType, int docID, string fileName, string charSet)
+        public void SetSendDocumentParameters(string docType, int docID, string fileName, string charSet)
         {
             _documents.Add(new EnvelopeDocument(docType, docID, fileName, charSet));
         }
@@ -75,7 +75,7 @@ namespace Evroria.IxraRix
         }
 
         /// <summary>Create text of SOAP envelope to be sent in HTTP request</summary>
-        public string CreateEnvelope()
+        public string GetSoapEnvelope()
         {
             if (_command == SoapCommand.NA) return null;
             XmlDocument xd = new XmlDocument();
@@ -141,7 +141,7 @@ namespace Evroria.IxraRix
                     xCur.InnerText = _documents[0].TCharset;
                 }
             }
-            return UTL.GetXmlText(xd);
+            return Utility.GetXmlText(xd);
         }
 
         /// <summary>Validate response envelope</summary>
@@ -153,7 +153,7 @@ namespace Evroria.IxraRix
             try
             {
                 xd.LoadXml(envelopeText);
-                ParsedText = UTL.GetXmlText(xd);
+                ParsedText = Utility.GetXmlText(xd);
             }
             catch (Exception ex)
             {

@@ -6,7 +6,7 @@ using System.Text;
 
 namespace Evroria.IxraRix
 {
-    internal class SoapResponse
+    internal class SoapCommandResponse
     {
         string _envelopeText;
         string _mimeBoundary;
@@ -23,7 +23,7 @@ namespace Evroria.IxraRix
         public string EnvelopeText  {  get { return (Envelope != null ? Envelope.ParsedText : _envelopeText); } }
         public bool IsParseFailed { get { return ParseError != null; } }
 
-        public SoapResponse(HttpWebResponse httpResponse)
+        public SoapCommandResponse(HttpWebResponse httpResponse)
         {            
             HttpHeaders = new HeadersCollection();
             foreach (string header in httpResponse.Headers.AllKeys)
@@ -34,7 +34,7 @@ namespace Evroria.IxraRix
             {
                 using (Stream sResp = httpResponse.GetResponseStream())
                 {
-                    _responseContent = UTL.ReadAllBytes(sResp, 8);
+                    _responseContent = Utility.GetData(sResp, 8);
                 }
             }
             catch (Exception ex)
@@ -66,7 +66,7 @@ namespace Evroria.IxraRix
                 ParseError = "HTTP response does not have [Content-Type] header";
                 return false;
             }
-            string[] chunks = UTL.SplitQuotedParts(HttpHeaders.GetHeaderValue("Content-Type", false), ';');            
+            string[] chunks = Utility.SplitQuotedParts(HttpHeaders.GetHeaderValue("Content-Type", false), ';');            
             if (!chunks[0].Equals("multipart/related", StringComparison.OrdinalIgnoreCase))
             {
                 ParseError = "HTTP response content is not declared as [multipart/related] MIME message";
@@ -101,7 +101,7 @@ namespace Evroria.IxraRix
             int startIndex = 0;
             while (true)
             {
-                retIndex = UTL.IndexOfBytes(_responseContent, barrSearch, startIndex);
+                retIndex = Utility.IndexOfBytes(_responseContent, barrSearch, startIndex);
                 if (retIndex == -1)
                 {
                     break;
@@ -122,7 +122,7 @@ namespace Evroria.IxraRix
             for (int i = 1; i < lSrchPos.Count; i++)
             {
                 int partStarts = lSrchPos[i - 1] + bCntSrch + 2;
-                retIndex = UTL.IndexOfBytes(_responseContent, headerTerminator, partStarts);
+                retIndex = Utility.IndexOfBytes(_responseContent, headerTerminator, partStarts);
                 if (retIndex == -1 || retIndex > lSrchPos[i])
                 {
                     ParseError = "HTTP response does not contain valid MIME message";
@@ -132,8 +132,8 @@ namespace Evroria.IxraRix
                 {                    
                     EnvelopeHeaders = Encoding.ASCII.GetString(_responseContent, partStarts, retIndex - partStarts);
                     HeadersCollection hRespEnv = new HeadersCollection(EnvelopeHeaders);
-                    string encodingName = UTL.ExtractCharset(hRespEnv.GetHeaderValue("Content-Type", true));
-                    if (!UTL.IsValidCharset(encodingName))
+                    string encodingName = Utility.ExtractCharset(hRespEnv.GetHeaderValue("Content-Type", true));
+                    if (!Utility.IsValidCharset(encodingName))
                     {
                         encodingName = "utf-8";
                     }                    
@@ -179,12 +179,12 @@ namespace Evroria.IxraRix
             {
                 _headerBlock = value;
                 Headers = new HeadersCollection(value);
-                ContentType = UTL.ExtractContentType(Headers.GetHeaderValue("Content-Type", true));
-                Charset = UTL.ExtractCharset(Headers.GetHeaderValue("Content-Type", true));
-                if (!UTL.IsValidCharset(Charset))
+                ContentType = Utility.ExtractContentType(Headers.GetHeaderValue("Content-Type", true));
+                Charset = Utility.ExtractCharset(Headers.GetHeaderValue("Content-Type", true));
+                if (!Utility.IsValidCharset(Charset))
                 {
                     Charset = Headers.GetHeaderValue("T-Char-Set", true);
-                    if(!UTL.IsValidCharset(Charset))
+                    if(!Utility.IsValidCharset(Charset))
                         Charset = "utf-8";
                 }
                 TType = Headers.GetHeaderValue("T-Type", true);

@@ -6,13 +6,13 @@ using System.IO;
 
 namespace Evroria.IxraRix
 {
-    internal class UTL
+    internal class Utility
     {
         private static ErrorDictionary _errDict = new ErrorDictionary();
-        internal static string[] allCharsetsIANA = GetAllCharsets();
+        internal static string[] PermittedCharsets = GetAllCharsets();
 
         /// <summary>Get error message by error number</summary>
-        public static Error GetError(int errorNo, params object[] errorPrm)
+        public static Error CreateMessage(int errorNo, params object[] errorPrm)
         {
             return _errDict.GetError(errorNo, errorPrm);
         }
@@ -34,7 +34,7 @@ namespace Evroria.IxraRix
         {
             if (charSet == null)
                 return false;
-            foreach (string cs in allCharsetsIANA)
+            foreach (string cs in PermittedCharsets)
             {
                 if (charSet.Equals(cs, StringComparison.OrdinalIgnoreCase))
                 {
@@ -44,7 +44,7 @@ namespace Evroria.IxraRix
             return false;
         }
 
-        public static bool IsBlank(string str)
+        public static bool IsEmpty(string str)
         {
             return (str == null || str.Trim() == String.Empty);
         }
@@ -77,7 +77,7 @@ namespace Evroria.IxraRix
         }
 
         /// <summary>Efficient copying of all bytes from input stream into MemoryStream</summary>
-        public static byte[] ReadAllBytes(Stream input, int bufferKB)
+        public static byte[] GetData(Stream input, int bufferKB)
         {
             byte[] buffer = new byte[bufferKB * 1024];
             using (MemoryStream ms = new MemoryStream())

@@ -48,6 +48,303 @@ namespace Evroria.IxraRix.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to \r\n.
+        /// </summary>
+        internal static string ConcatWithDelimiter {
+            get {
+                return ResourceManager.GetString("ConcatWithDelimiter", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to rejection.txt.
+        /// </summary>
+        internal static string DefaultDocumentFilename {
+            get {
+                return ResourceManager.GetString("DefaultDocumentFilename", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Evroria.IxraRix/1.0.
+        /// </summary>
+        internal static string DefaultUserAgent {
+            get {
+                return ResourceManager.GetString("DefaultUserAgent", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to multipart/related; type="text/xml"; boundary="{0}".
+        /// </summary>
+        internal static string DoubleQuotedFormat {
+            get {
+                return ResourceManager.GetString("DoubleQuotedFormat", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to POST.
+        /// </summary>
+        internal static string HTTP_Method {
+            get {
+                return ResourceManager.GetString("HTTP_Method", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to {0}: {1}\r\n.
+        /// </summary>
+        internal static string HTTP_RequestHeader_NameValuePair {
+            get {
+                return ResourceManager.GetString("HTTP_RequestHeader_NameValuePair", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to {0}: {1}\r\n.
+        /// </summary>
+        internal static string HTTP_ResponseHeader_NameValuePair {
+            get {
+                return ResourceManager.GetString("HTTP_ResponseHeader_NameValuePair", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to No client certificate is set..
+        /// </summary>
+        internal static string InitErrors0 {
+            get {
+                return ResourceManager.GetString("InitErrors0", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to No SOAP endpoint is set..
+        /// </summary>
+        internal static string InitErrors1 {
+            get {
+                return ResourceManager.GetString("InitErrors1", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to No SOAP username is set..
+        /// </summary>
+        internal static string InitErrors2 {
+            get {
+                return ResourceManager.GetString("InitErrors2", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to No SOAP password is set..
+        /// </summary>
+        internal static string InitErrors3 {
+            get {
+                return ResourceManager.GetString("InitErrors3", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to No certificate file path was given..
+        /// </summary>
+        internal static string InitErrors4 {
+            get {
+                return ResourceManager.GetString("InitErrors4", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The certificate file '{0}' does not exist..
+        /// </summary>
+        internal static string InitErrors5 {
+            get {
+                return ResourceManager.GetString("InitErrors5", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The certificate file '{0}' could not be read. System returned a(n) {1}: {2}.
+        /// </summary>
+        internal static string InitErrors6 {
+            get {
+                return ResourceManager.GetString("InitErrors6", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The client certificate could not be opened. System returned a(n) {0}: {1}.
+        /// </summary>
+        internal static string InitErrors7 {
+            get {
+                return ResourceManager.GetString("InitErrors7", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The received document {0} did not pass validation..
+        /// </summary>
+        internal static string InvalidEdocumentFound {
+            get {
+                return ResourceManager.GetString("InvalidEdocumentFound", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to utf-8.
+        /// </summary>
+        internal static string KEY_AttrDocTRefId_default_value {
+            get {
+                return ResourceManager.GetString("KEY_AttrDocTRefId_default_value", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to T-Total-Docs-Available.
+        /// </summary>
+        internal static string KEY_ResponseParam_TotalDocsAvailable {
+            get {
+                return ResourceManager.GetString("KEY_ResponseParam_TotalDocsAvailable", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The document was validated with warnings:\r\n{0}.
+        /// </summary>
+        internal static string LocalEdocumentValidationWarningsFound {
+            get {
+                return ResourceManager.GetString("LocalEdocumentValidationWarningsFound", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Content-Transfer-Encoding: 8bit\r\n.
+        /// </summary>
+        internal static string MIME_ContentTransferEncoding {
+            get {
+                return ResourceManager.GetString("MIME_ContentTransferEncoding", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Content-Type: text/xml; charset=utf-8\r\n.
+        /// </summary>
+        internal static string MIME_ContentTypeEntreEDoc {
+            get {
+                return ResourceManager.GetString("MIME_ContentTypeEntreEDoc", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Content-Type: text/xml; charset=utf-8\r\n.
+        /// </summary>
+        internal static string MIME_ContentTypeSOAP {
+            get {
+                return ResourceManager.GetString("MIME_ContentTypeSOAP", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to MIMEBoundary_.
+        /// </summary>
+        internal static string MIMESectionBoundaryPrefix {
+            get {
+                return ResourceManager.GetString("MIMESectionBoundaryPrefix", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to --.
+        /// </summary>
+        internal static string MIMESectionDashes {
+            get {
+                return ResourceManager.GetString("MIMESectionDashes", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to --\r\n.
+        /// </summary>
+        internal static string MimeSectionFinishDashes {
+            get {
+                return ResourceManager.GetString("MimeSectionFinishDashes", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to SmtpFromAddress.
+        /// </summary>
+        internal static string MissingSmtpFromExtraError {
+            get {
+                return ResourceManager.GetString("MissingSmtpFromExtraError", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to SmtpHost.
+        /// </summary>
+        internal static string MissingSmtpHostExtraError {
+            get {
+                return ResourceManager.GetString("MissingSmtpHostExtraError", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to SmtpDocRejectAddress.
+        /// </summary>
+        internal static string MissingSmtpReplExtraError {
+            get {
+                return ResourceManager.GetString("MissingSmtpReplExtraError", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The client certificate has no private key..
+        /// </summary>
+        internal static string NoCertPrivateKey {
+            get {
+                return ResourceManager.GetString("NoCertPrivateKey", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to -1.
+        /// </summary>
+        internal static string SendDocuments_SOAP_KVITTERINGSTATUS_XKVITTERingStatus {
+            get {
+                return ResourceManager.GetString("SendDocuments_SOAP_KVITTERINGSTATUS_XKVITTERingStatus", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Document {1} rejected by {0}.
+        /// </summary>
+        internal static string SMPT_Header_Subject {
+            get {
+                return ResourceManager.GetString("SMPT_Header_Subject", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to |.
+        /// </summary>
+        internal static string StringConcat {
+            get {
+                return ResourceManager.GetString("StringConcat", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to text/xml; charset=utf-8.
+        /// </summary>
+        internal static string URI_for_SOAPAction {
+            get {
+                return ResourceManager.GetString("URI_for_SOAPAction", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string holding the electronic document XML schema.
         /// </summary>
         internal static string eDocSchema {
