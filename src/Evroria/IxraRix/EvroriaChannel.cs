@@ -1001,7 +1001,7 @@ namespace Evroria.IxraRix
                         mStr = new MemoryStream(Encoding.UTF8.GetBytes(attachContent));
                         M.Attachments.Add(new Attachment(mStr, fileName));
                     }
-                    SmtpClient S = new SmtpClient(SmtpHost, SmtpPort);
+                    using SmtpClient S = new SmtpClient(SmtpHost, SmtpPort);
                     // Explicit credentials are used only when a non-empty username and a non-null
                     // password are both set. Otherwise the client's default credential behavior
                     // applies.
