@@ -16,8 +16,15 @@ namespace Evroria.IxraRix.Tests
                 + "</TipoDocumento>\r\n  <Vigencia>2026</Vigencia>\r\n</EDoc>";
         }
 
+        private static readonly Lazy<byte[]> pfx = new Lazy<byte[]>(MakePfx);
+
         /// <summary>A self-signed client certificate with its private key, as PFX bytes</summary>
         internal static byte[] Pfx()
+        {
+            return pfx.Value;
+        }
+
+        private static byte[] MakePfx()
         {
             using (RSA key = RSA.Create(2048))
             {
