@@ -196,7 +196,7 @@ namespace Evroria.IxraRix
         /// <summary>Document content character set encoding (internal)</summary>
         internal void SetCharSet(string charSet)
         {
-            // A name rejected by InputChecks.IsValidCharSet is ignored without any error. The
+            // A name rejected by Utility.IsValidCharset is ignored without any error. The
             // previous value, initially Enc.UTF8, stays in effect for every later decode and
             // encode.
             if (!Utility.IsValidCharset(charSet)) { return; }

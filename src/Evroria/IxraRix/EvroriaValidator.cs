@@ -161,7 +161,7 @@ namespace Evroria.IxraRix
 
             if (Utility.IsEmpty(charSet))
             {
-                // When the caller gives no charset, InputChecks.GetByteArrayCharSet looks for one
+                // When the caller gives no charset, Utility.DetectXmlEncoding looks for one
                 // in the content, and UTF-8 is used when none is found.
                 charSet = Utility.DetectXmlEncoding(docContent);
                 if (charSet==null)
