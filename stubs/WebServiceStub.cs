@@ -120,7 +120,7 @@ namespace Evroria.IxraRix.Stubs
             }
             if (documents.Any(d => d.FileName == fileName))
             {
-                return new Reply("putData", -1, "T-Filename " + fileName + " was already received");
+                return new Reply("putData", -1, "T-Filename " + fileName + " was already received. The document was rejected by the tax authority.");
             }
             StoredDocument stored = new StoredDocument
             {

@@ -231,12 +231,10 @@ namespace Evroria.IxraRix
             get
             {
                 // The checks run in order and the first match wins. resultStatus 1 gives 1.
-                // resultStatus -1 with DocumentRejected set and a message ending in
-                // Messages.SendDocument_Result_RejectedByDian also gives 1.
                 if (this.command != SoapCommand.SendDocument)
                 {   return 0;
                 }
-                if (this.resultStatus == 1 || (this.resultStatus == -1 && DocumentRejected && ErrorMessage.EndsWith(Messages.SendDocument_Result_RejectedByDian)))
+                if (this.resultStatus == 1)
                 {   return 1;
                 }
                 // Any status below -1, such as the initial -5, or -1 without the rejection flag,
@@ -244,9 +242,9 @@ namespace Evroria.IxraRix
                 if (this.resultStatus < -1 || (this.resultStatus == -1 && !DocumentRejected))
                 {   return 2;
                 }
-                // Only -1 with the rejection flag and a message that does not end with that
-                // constant gives 3. A status such as 0 or 2 falls through to 0.
-                if (this.resultStatus == -1 && DocumentRejected && !ErrorMessage.EndsWith(Messages.SendDocument_Result_RejectedByDian))
+                // Only -1 with the rejection flag gives 3, whatever the message says. A status
+                // such as 0 or 2 falls through to 0.
+                if (this.resultStatus == -1 && DocumentRejected)
                 {   return 3;
                 }
                 return 0;
