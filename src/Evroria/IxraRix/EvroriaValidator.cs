@@ -250,11 +250,13 @@ namespace Evroria.IxraRix
         /// <summary>Modify XML Declaration and the Vigencia node in the XML</summary>
         private void FixXmlDocHeaders(XmlDocument xmlDoc)
         {
-            // Rewrites the declaration's encoding to UTF-8, or inserts a 1.0 UTF-8 declaration
-            // before the root when none exists. It then sets the DOC_VIG_XPATH node's text, and
-            // finally reads documentCharSet from the rewritten document, so that value reflects
-            // the change and not the original declaration.
+            // Reads documentCharSet from the original declaration, then rewrites the declaration's
+            // encoding to UTF-8, or inserts a 1.0 UTF-8 declaration before the root when none
+            // exists. It then sets the DOC_VIG_XPATH node's text.
             XmlNode tmpNode;
+
+            //Save document charset
+            this.documentCharSet = InputChecks.GetXmlDocCharSet(xmlDoc);
 
             //Encoding attribute
 	        if (xmlDoc.FirstChild.NodeType == XmlNodeType.XmlDeclaration)
@@ -275,9 +277,6 @@ namespace Evroria.IxraRix
 	        if (tmpNode != null)
 	        {   tmpNode.InnerText = Enc.UTF8;
 	        }
-
-            //Save document charset
-            this.documentCharSet = InputChecks.GetXmlDocCharSet(xmlDoc);
 
 	        return;
         }         
