@@ -164,11 +164,11 @@ namespace Evroria.IxraRix.Stubs
             Append(body, "--" + boundary + "\r\nContent-Type: text/xml; charset=utf-8\r\n\r\n" + envelope);
             foreach (StoredDocument d in reply.Documents)
             {
-                Append(body, "--" + boundary + "\r\nContent-Type: text/xml; charset=" + d.Charset + "\r\nT-Type: " + d.Type
+                Append(body, "\r\n--" + boundary + "\r\nContent-Type: text/xml; charset=" + d.Charset + "\r\nT-Type: " + d.Type
                     + "\r\nT-ID: " + d.Id + "\r\nT-Filename: " + d.FileName + "\r\n\r\n");
                 body.Write(d.Content, 0, d.Content.Length);
             }
-            Append(body, "--" + boundary + "--\r\n");
+            Append(body, "\r\n--" + boundary + "--\r\n");
             response.ContentType = "multipart/related; boundary=\"" + boundary + "\"";
             response.AddHeader("T-Total-Docs-Available", reply.Remaining.ToString());
             response.ContentLength64 = body.Length;

@@ -132,18 +132,18 @@ namespace Evroria.IxraRix
                 {                    
                     EnvelopeHeaders = Encoding.ASCII.GetString(_responseContent, partStarts, retIndex - partStarts);
                     HeadersCollection hRespEnv = new HeadersCollection(EnvelopeHeaders);
-                    string encodingName = Utility.ExtractCharset(hRespEnv.GetHeaderValue("Content-Type", true));
+                    string encodingName = Utility.ExtractCharset(hRespEnv.GetHeaderValue("Content-Type", false));
                     if (!Utility.IsValidCharset(encodingName))
                     {
                         encodingName = "utf-8";
                     }                    
-                    _envelopeText = Encoding.GetEncoding(encodingName).GetString(_responseContent, retIndex + 4, lSrchPos[i] - retIndex - 4);
+                    _envelopeText = Encoding.GetEncoding(encodingName).GetString(_responseContent, retIndex + 4, lSrchPos[i] - retIndex - 6);
                 }
                 else
                 {
                     SoapMimeAttachment attach = new SoapMimeAttachment();
                     attach.HeaderBlock = Encoding.ASCII.GetString(_responseContent, partStarts, retIndex - partStarts);
-                    int contentLength = lSrchPos[i] - retIndex - 4;
+                    int contentLength = lSrchPos[i] - retIndex - 6; // the CR LF before a boundary belongs to it
                     attach.Content = new byte[contentLength];
                     Array.Copy(_responseContent, retIndex + 4, attach.Content, 0, contentLength);
                     Attachments.Add(attach);
@@ -179,8 +179,8 @@ namespace Evroria.IxraRix
             {
                 _headerBlock = value;
                 Headers = new HeadersCollection(value);
-                ContentType = Utility.ExtractContentType(Headers.GetHeaderValue("Content-Type", true));
-                Charset = Utility.ExtractCharset(Headers.GetHeaderValue("Content-Type", true));
+                ContentType = Utility.ExtractContentType(Headers.GetHeaderValue("Content-Type", false));
+                Charset = Utility.ExtractCharset(Headers.GetHeaderValue("Content-Type", false));
                 if (!Utility.IsValidCharset(Charset))
                 {
                     Charset = Headers.GetHeaderValue("T-Char-Set", true);
