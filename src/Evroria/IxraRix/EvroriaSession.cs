@@ -4,8 +4,7 @@
  * the exchange. The library fills it through internal fields and setters, and COM callers only
  * read it. Documents can be read by index, as an array copy, or one by one through a cursor that
  * GetNextDocument advances and ResetDocumentEnum rewinds. DocumentStatusRecap combines the
- * command, resultStatus, the rejection flag and the error message into a single upload outcome
- * from 0 to 3.
+ * command, resultStatus and the rejection flag into a single upload outcome from 0 to 3.
  */
 using System;
 using System.Resources;
@@ -124,7 +123,6 @@ namespace Evroria.IxraRix
             get
             {
                 // Without an error object the session reports code 0 and an empty message.
-                // DocumentStatusRecap relies on this, because it calls ErrorMessage.EndsWith.
                 if (this.ResultText == null) { return 0; }
                 return this.ResultText.Number;
             }
