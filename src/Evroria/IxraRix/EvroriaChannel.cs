@@ -428,7 +428,7 @@ namespace Evroria.IxraRix
                 this.session.SetCmdDocType(cmdEDocType);
                 
                 if (!EvroriaValidator.IsValidEDocType(this.session.CmdDocTType)) {
-                    this.session.ResultText = Utility.CreateMessage(ErrNo.InvalidDocType, this.session.CmdDocTType);
+                    this.session.error = Utility.GetError(ErrNo.InvalidDocType, this.session.CmdDocTType);
                     return false;
                 }
             }
@@ -437,7 +437,7 @@ namespace Evroria.IxraRix
              * Validate initialization (early checking)
              */
             if (!IsInitialized) {
-                this.session.ResultText = Utility.CreateMessage(ErrNo.ChannelNotInit, InitializationErrors);
+                this.session.error = Utility.GetError(ErrNo.ChannelNotInit, InitializationErrors);
                 return false;
             }
             
@@ -452,7 +452,7 @@ namespace Evroria.IxraRix
                 if (Utility.IsEmpty(this.smtpFrom))       { extraErrors.Add(Resources.MissingSmtpFromExtraError); }
                 if (Utility.IsEmpty(this.smtpDocRejAddr)) { extraErrors.Add(Resources.MissingSmtpReplExtraError); }
                 if (extraErrors.Count > 0) {
-                    this.session.ResultText = Utility.CreateMessage(ErrNo.DocRejectNoSetEMail, string.Join(Resources.ConcatWithDelimiter, extraErrors.ToArray()));
+                    this.session.error = Utility.GetError(ErrNo.DocRejectNoSetEMail, string.Join(Resources.ConcatWithDelimiter, extraErrors.ToArray()));
                     return false;
                 }
             }
@@ -494,7 +494,7 @@ namespace Evroria.IxraRix
             }
             
             if (cmdResponse.Attachments == null) {
-            	this.session.ResultText = Utility.CreateMessage(ErrNo.SoapResponseNoAttach);
+            	this.session.error = Utility.GetError(ErrNo.SoapResponseNoAttach);
             	return this.session;
             }
             
@@ -520,7 +520,7 @@ namespace Evroria.IxraRix
                 iterCounter++;
                 // Validate required element values
                 if (Utility.IsEmpty(rxDoc.TType) || Utility.IsEmpty(rxDoc.TID)) {
-                    this.session.ResultText = Utility.CreateMessage(ErrNo.MimeAttachNoTTypeOrTID, iterCounter);
+                    this.session.error = Utility.GetError(ErrNo.MimeAttachNoTTypeOrTID, iterCounter);
                     extractStatus           = false;
                     break;
                 }
@@ -532,7 +532,7 @@ namespace Evroria.IxraRix
                 // range stops extraction with message 221, which reports the 1-based position of
                 // the document.
                 if (!int.TryParse(rxDoc.TID, out tmp)) {
-                    this.session.ResultText = Utility.CreateMessage(ErrNo.MimeAttachBadTID, rxDoc.TID, iterCounter);
+                    this.session.error = Utility.GetError(ErrNo.MimeAttachBadTID, rxDoc.TID, iterCounter);
                     extractStatus           = false;
                     break;
                 }
@@ -552,7 +552,7 @@ namespace Evroria.IxraRix
                 }
                 // Add additional message if validation errors are found
                 if (T.HasValidationErrors) {
-                    this.session.AddMessage(string.Format(Resources.InvalidEdocumentFound, T.DocTID));
+                    this.session.AddWarning(string.Format(Resources.InvalidEdocumentFound, T.DocTID));
                 }
                 // Add the new document object to the session
                 this.session.AddDocument(T);
@@ -672,7 +672,7 @@ namespace Evroria.IxraRix
             // request is sent.
             this.session                       = new EvroriaSession();
             this.session.command               = SoapCommand.SendDocument;
-            this.session.ResultText            = Utility.CreateMessage(ErrNo.DocValidationFailed, dv.LastValidationErrors);
+            this.session.error                 = Utility.GetError(ErrNo.DocValidationFailed, dv.LastValidationErrors);
             return this.session;
         }
 
@@ -696,7 +696,7 @@ namespace Evroria.IxraRix
              * to a string value and save them in the EvroriaSession object for later retrieval
              */
             if (TD.LastValidationHasWarnings) {
-                this.session.AddMessage(string.Format(Resources.LocalEdocumentValidationWarningsFound, TD.LastValidationWarnings));
+                this.session.AddWarning(string.Format(Resources.LocalEdocumentValidationWarningsFound, TD.LastValidationWarnings));
             }
             
             /**
@@ -764,7 +764,7 @@ namespace Evroria.IxraRix
             try {
                 req = (HttpWebRequest) WebRequest.Create(SoapEndpoint);
             } catch (Exception e) {
-                this.session.ResultText = Utility.CreateMessage(ErrNo.HttpErrCreateRequest, e.GetType(), e.Message); 
+                this.session.error = Utility.GetError(ErrNo.HttpErrCreateRequest, e.GetType(), e.Message); 
                 return null;
             }
             req.ClientCertificates.Add(this.ClientCertificate);
@@ -801,7 +801,7 @@ namespace Evroria.IxraRix
                     this.session.SetHttpRequestHeaders(this.session.HttpRequestHeaders + string.Format(Resources.HTTP_RequestHeader_NameValuePair, key, req.Headers[key]));
                 }
             } catch (Exception e) {
-                this.session.ResultText = Utility.CreateMessage(ErrNo.HttpErrWriteStream, e.GetType(), e.Message); 
+                this.session.error = Utility.GetError(ErrNo.HttpErrWriteStream, e.GetType(), e.Message); 
                 return null;
             } finally { if (stream != null) { stream.Dispose(); } }
 
@@ -811,7 +811,7 @@ namespace Evroria.IxraRix
             HttpWebResponse res = null;
             try { res = (HttpWebResponse) req.GetResponse(); }
             catch (Exception e) {
-                this.session.ResultText = Utility.CreateMessage(ErrNo.HttpErrGetResponse, e.GetType(), e.Message);
+                this.session.error = Utility.GetError(ErrNo.HttpErrGetResponse, e.GetType(), e.Message);
                 // Headers and body are captured only when the server really answered. The status
                 // is raised to -3 only if both were read, and otherwise stays -4.
                 if (e is WebException && req.HaveResponse) { 
@@ -849,7 +849,7 @@ namespace Evroria.IxraRix
             }
 
             if (res.StatusCode != HttpStatusCode.OK) { // OK = 200
-                this.session.ResultText = Utility.CreateMessage(ErrNo.HttpBadResponseStatus, res.StatusCode, res.StatusDescription);
+                this.session.error = Utility.GetError(ErrNo.HttpBadResponseStatus, res.StatusCode, res.StatusDescription);
                 try {
                     this.session.SetHttpResponseText(Encoding.UTF8.GetString(Utility.GetData(res.GetResponseStream(), 8)));
                 } catch {}
@@ -867,7 +867,7 @@ namespace Evroria.IxraRix
              * Finalize
              */
             if (T.IsParseFailed) {
-            	this.session.ResultText = Utility.CreateMessage(ErrNo.HttpParseResponseFailed, T.ParseError);
+            	this.session.error = Utility.GetError(ErrNo.HttpParseResponseFailed, T.ParseError);
             	return null;
             }
             
@@ -877,7 +877,7 @@ namespace Evroria.IxraRix
             
             int tStatus = 0;
             if (!int.TryParse(this.session.SoapResponseTStatus, out tStatus)) {
-            	this.session.ResultText = Utility.CreateMessage(ErrNo.SoapBadStatusCode, 
+            	this.session.error = Utility.GetError(ErrNo.SoapBadStatusCode, 
             	    this.session.SoapResponseTStatus, this.session.SoapResponseTMessage);
             } else {
             	// A receipt status of 0 only counts as success (ResultStatus 0) when the body is
@@ -887,13 +887,13 @@ namespace Evroria.IxraRix
             		if (tStatus == 0 && doParseBody) {
             			this.session.ResultStatus = 0;
             		} else {
-                		this.session.ResultText = Utility.CreateMessage(ErrNo.SoapStatusFailed, 
+                		this.session.error = Utility.GetError(ErrNo.SoapStatusFailed, 
                 		    tStatus, this.session.SoapResponseTMessage);	
             		}
             	} else if (tStatus == 1) {
             		this.session.ResultStatus = 1;
             	} else {
-                	this.session.ResultText = Utility.CreateMessage(ErrNo.SoapBadStatusCode, 
+                	this.session.error = Utility.GetError(ErrNo.SoapBadStatusCode, 
                 	    tStatus, this.session.SoapResponseTMessage);
             	}
             }
@@ -932,7 +932,7 @@ namespace Evroria.IxraRix
             if (!BeginSoapCycle(SoapCommand.RejectDocument, null)) { return this.session; }
             
             if (Utility.IsEmpty(reason)) { // Reason cannot be empty
-                this.session.ResultText = Utility.CreateMessage(ErrNo.DocRejectNoReason);
+                this.session.error = Utility.GetError(ErrNo.DocRejectNoReason);
                 return this.session;
             }
             
@@ -943,7 +943,7 @@ namespace Evroria.IxraRix
                     attachContent = File.ReadAllText(attachPath);
                     attachName    = Path.GetFileName(attachPath);
                 } else {
-                    this.session.ResultText = Utility.CreateMessage(ErrNo.DocRejectNoAttach, attachPath);
+                    this.session.error = Utility.GetError(ErrNo.DocRejectNoAttach, attachPath);
                     return this.session;
                 }
             
@@ -1017,11 +1017,11 @@ namespace Evroria.IxraRix
                 }
             }
             catch (SmtpException SE) {
-                this.session.ResultText = Utility.CreateMessage(ErrNo.SendDocRejectErrSmtp, SE.StatusCode, SE.Message);
+                this.session.error = Utility.GetError(ErrNo.SendDocRejectErrSmtp, SE.StatusCode, SE.Message);
                 return false;
             }
             catch (Exception e) {
-                this.session.ResultText = Utility.CreateMessage(ErrNo.SendDocRejectErr, e.GetType(), e.Message);
+                this.session.error = Utility.GetError(ErrNo.SendDocRejectErr, e.GetType(), e.Message);
                 return false;
             }
             finally {

@@ -28,7 +28,7 @@ namespace Evroria.IxraRix
         /// <summary>Describes the command that generated this result</summary>
         internal SoapCommand command;
         /// <summary>If there was an error, contains details about this error</summary>
-        internal Error ResultText;
+        internal Error error;
         /// <summary>Command result status code</summary>
         internal int resultStatus = -5;
         /// <summary>The document type id specified as input in requests like IEvroriaChannel.GetDocuments(string)</summary>
@@ -84,7 +84,7 @@ namespace Evroria.IxraRix
             // enumerated from the old cursor position unless ResetDocumentEnum is called.
             this.m_sDocuments.Clear();
         }
-        internal void AddMessage(string warning)
+        internal void AddWarning(string warning)
         {
             this.m_sCmdRespTWarnings.Add(warning);
         }
@@ -123,8 +123,8 @@ namespace Evroria.IxraRix
             get
             {
                 // Without an error object the session reports code 0 and an empty message.
-                if (this.ResultText == null) { return 0; }
-                return this.ResultText.Number;
+                if (this.error == null) { return 0; }
+                return this.error.Number;
             }
         }
         /// <summary>Error message</summary>
@@ -132,8 +132,8 @@ namespace Evroria.IxraRix
         {
             get
             {
-                if (this.ResultText == null) { return String.Empty; }
-                return this.ResultText.Message;
+                if (this.error == null) { return String.Empty; }
+                return this.error.Message;
             }
         }
 

@@ -12,7 +12,7 @@ namespace Evroria.IxraRix
         internal static string[] PermittedCharsets = GetAllCharsets();
 
         /// <summary>Get error message by error number</summary>
-        public static Error CreateMessage(int errorNo, params object[] errorPrm)
+        public static Error GetError(int errorNo, params object[] errorPrm)
         {
             return _errDict.GetError(errorNo, errorPrm);
         }
