@@ -87,7 +87,7 @@ namespace Evroria.IxraRix
         {
             get
             {
-                return string.Join(Resources.StringConcat, Utility.PermittedCharsets);
+                return string.Join(Resources.SupportedCharsetsSeparator, Utility.PermittedCharsets);
             }
         }
 
@@ -125,7 +125,7 @@ namespace Evroria.IxraRix
                 if (Utility.IsEmpty(this.endpoint)) { L.Add(Resources.InitErrors1); }
                 if (this.soapUsername == null) { L.Add(Resources.InitErrors2); }
                 if (this.soapPassword == null) { L.Add(Resources.InitErrors3); }
-                return string.Join(Resources.ConcatWithDelimiter, L.ToArray());
+                return string.Join(Resources.LineBreak, L.ToArray());
             }
         }
         
@@ -450,9 +450,9 @@ namespace Evroria.IxraRix
                 List<string> extraErrors = new List<string>();
                 if (Utility.IsEmpty(this.smtpHost))       { extraErrors.Add(Resources.MissingSmtpHostExtraError); }
                 if (Utility.IsEmpty(this.smtpFrom))       { extraErrors.Add(Resources.MissingSmtpFromExtraError); }
-                if (Utility.IsEmpty(this.smtpDocRejAddr)) { extraErrors.Add(Resources.MissingSmtpReplExtraError); }
+                if (Utility.IsEmpty(this.smtpDocRejAddr)) { extraErrors.Add(Resources.MissingSmtpDocRejectExtraError); }
                 if (extraErrors.Count > 0) {
-                    this.session.error = Utility.GetError(ErrNo.DocRejectNoSetEMail, string.Join(Resources.ConcatWithDelimiter, extraErrors.ToArray()));
+                    this.session.error = Utility.GetError(ErrNo.DocRejectNoSetEMail, string.Join(Resources.LineBreak, extraErrors.ToArray()));
                     return false;
                 }
             }
@@ -485,8 +485,7 @@ namespace Evroria.IxraRix
 
             //  Command execution (where assignment occurs in this case)
             this.session.SetSoapRequestEnvelope(cmdBody.GetSoapEnvelope());
-            string soapAction = Resources.URI_for_SOAPAction;
-            SoapCommandResponse cmdResponse = DoSoapRequest(soapAction, Encoding.UTF8.GetBytes(this.session.SoapRequestEnvelope), true);
+            SoapCommandResponse cmdResponse = DoSoapRequest(Resources.SoapContentType, Encoding.UTF8.GetBytes(this.session.SoapRequestEnvelope), true);
             
             // If the result status is not positive, return the session object
             if (this.session.ResultStatus <= 0) {
@@ -598,8 +597,7 @@ namespace Evroria.IxraRix
             cmdBody.SetSendDocumentParameters(null, docID, null, null);
             
             this.session.SetSoapRequestEnvelope(cmdBody.GetSoapEnvelope());
-            string soapAction = Resources.URI_for_SOAPAction;
-            DoSoapRequest(soapAction, Encoding.UTF8.GetBytes(this.session.SoapRequestEnvelope), false);
+            DoSoapRequest(Resources.SoapContentType, Encoding.UTF8.GetBytes(this.session.SoapRequestEnvelope), false);
             
             // Return session data
             return this.session;
@@ -687,7 +685,7 @@ namespace Evroria.IxraRix
              */
             SoapEnvelope cmdBody = new SoapEnvelope(SoapCommand.SendDocument, this.SoapUsername, this.SoapPassword, TD.LastValidationEDocType);
             
-            cmdBody.SetSendDocumentParameters(TD.LastValidationEDocType, 0, fileName, Resources.KEY_AttrDocTRefId_default_value);
+            cmdBody.SetSendDocumentParameters(TD.LastValidationEDocType, 0, fileName, Resources.UploadCharSet);
             
             this.session.SetSoapRequestEnvelope(cmdBody.GetSoapEnvelope());
             
@@ -708,32 +706,32 @@ namespace Evroria.IxraRix
             // The Content-Type header is built from the quoted boundary, and the same boundary
             // with leading dashes separates the parts. The GUID makes the boundary unique for each
             // request.
-            string soapAction   = string.Format(Resources.DoubleQuotedFormat, mimeBoundary);
+            string contentType  = string.Format(Resources.MultipartContentTypeFormat, mimeBoundary);
             mimeBoundary        = Resources.MIMESectionDashes + mimeBoundary;
             
             // The order matters: boundary, SOAP part headers, envelope, boundary, document part
             // headers, document, then the closing boundary. The receiving side splits the parts on
             // the boundary.
             StringBuilder T     = new StringBuilder(mimeBoundary);
-            T.Append(Resources.ConcatWithDelimiter);
+            T.Append(Resources.LineBreak);
             T.Append(Resources.MIME_ContentTypeSOAP);
             T.Append(Resources.MIME_ContentTransferEncoding);
-            T.Append(Resources.ConcatWithDelimiter);
+            T.Append(Resources.LineBreak);
             T.Append(this.session.SoapRequestEnvelope);
-            T.Append(Resources.ConcatWithDelimiter);
+            T.Append(Resources.LineBreak);
             T.Append(mimeBoundary);
-            T.Append(Resources.ConcatWithDelimiter);
-            T.Append(Resources.MIME_ContentTypeEntreEDoc);
+            T.Append(Resources.LineBreak);
+            T.Append(Resources.MIME_ContentTypeEDoc);
             T.Append(Resources.MIME_ContentTransferEncoding);
-            T.Append(Resources.ConcatWithDelimiter);
+            T.Append(Resources.LineBreak);
             T.Append(TD.DocFileContent);
-            T.Append(Resources.ConcatWithDelimiter);
+            T.Append(Resources.LineBreak);
             T.Append(mimeBoundary);
             T.Append(Resources.MimeSectionFinishDashes);
             
-            DoSoapRequest(soapAction, Encoding.UTF8.GetBytes(T.ToString()), false);
+            DoSoapRequest(contentType, Encoding.UTF8.GetBytes(T.ToString()), false);
             // Flag the session if the request succeeded with the expected receipt status
-            if (this.session.ResultStatus == -1 && this.session.SoapResponseTStatus == Resources.SendDocuments_SOAP_KVITTERINGSTATUS_XKVITTERingStatus) {
+            if (this.session.ResultStatus == -1 && this.session.SoapResponseTStatus == Resources.SendDocument_RejectedReceiptStatus) {
                 this.session.SetDocumentRejected(true);
             }
             
@@ -753,7 +751,7 @@ namespace Evroria.IxraRix
         */
 
 
-        private SoapCommandResponse DoSoapRequest(string soapAction, byte[] requestBody, bool doParseBody)
+        private SoapCommandResponse DoSoapRequest(string contentType, byte[] requestBody, bool doParseBody)
         {
             // ResultStatus walks through stages: -4 means no connection was made, -3 means some
             // HTTP response arrived, -1 means a SOAP receipt was parsed, and 0 or 1 is the final
@@ -770,7 +768,7 @@ namespace Evroria.IxraRix
             req.ClientCertificates.Add(this.ClientCertificate);
             req.UserAgent        = HttpUserAgent;
             req.Method           = Resources.HTTP_Method;
-            req.ContentType      = soapAction;
+            req.ContentType      = contentType;
             req.ContentLength    = (long) requestBody.Length;
             // The properties hold seconds and HttpWebRequest expects milliseconds. For example,
             // the default of 30 becomes 30000.
@@ -990,7 +988,7 @@ namespace Evroria.IxraRix
                     M.To.Add(this.SmtpDocRejectAddress);
                     M.From = new MailAddress(this.SmtpFromAddress, this.SmtpFromName, Encoding.UTF8); 
                     M.ReplyTo = new MailAddress(this.SmtpReplyAddress);
-                    M.Subject = string.Format(Resources.SMPT_Header_Subject, this.SoapUsername, docID);
+                    M.Subject = string.Format(Resources.SMTP_Header_Subject, this.SoapUsername, docID);
                     M.Body = BuildSmtpDocumentRejectionNoticeBody(docID, reason, attachName);
                     M.IsBodyHtml = true;
                     M.BodyEncoding = Encoding.UTF8;

@@ -50,9 +50,9 @@ namespace Evroria.IxraRix.Properties {
         /// <summary>
         ///   Looks up a localized string similar to \r\n.
         /// </summary>
-        internal static string ConcatWithDelimiter {
+        internal static string LineBreak {
             get {
-                return ResourceManager.GetString("ConcatWithDelimiter", resourceCulture);
+                return ResourceManager.GetString("LineBreak", resourceCulture);
             }
         }
         
@@ -77,9 +77,9 @@ namespace Evroria.IxraRix.Properties {
         /// <summary>
         ///   Looks up a localized string similar to multipart/related; type="text/xml"; boundary="{0}".
         /// </summary>
-        internal static string DoubleQuotedFormat {
+        internal static string MultipartContentTypeFormat {
             get {
-                return ResourceManager.GetString("DoubleQuotedFormat", resourceCulture);
+                return ResourceManager.GetString("MultipartContentTypeFormat", resourceCulture);
             }
         }
         
@@ -194,9 +194,9 @@ namespace Evroria.IxraRix.Properties {
         /// <summary>
         ///   Looks up a localized string similar to utf-8.
         /// </summary>
-        internal static string KEY_AttrDocTRefId_default_value {
+        internal static string UploadCharSet {
             get {
-                return ResourceManager.GetString("KEY_AttrDocTRefId_default_value", resourceCulture);
+                return ResourceManager.GetString("UploadCharSet", resourceCulture);
             }
         }
         
@@ -230,9 +230,9 @@ namespace Evroria.IxraRix.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Content-Type: text/xml; charset=utf-8\r\n.
         /// </summary>
-        internal static string MIME_ContentTypeEntreEDoc {
+        internal static string MIME_ContentTypeEDoc {
             get {
-                return ResourceManager.GetString("MIME_ContentTypeEntreEDoc", resourceCulture);
+                return ResourceManager.GetString("MIME_ContentTypeEDoc", resourceCulture);
             }
         }
         
@@ -293,9 +293,9 @@ namespace Evroria.IxraRix.Properties {
         /// <summary>
         ///   Looks up a localized string similar to SmtpDocRejectAddress.
         /// </summary>
-        internal static string MissingSmtpReplExtraError {
+        internal static string MissingSmtpDocRejectExtraError {
             get {
-                return ResourceManager.GetString("MissingSmtpReplExtraError", resourceCulture);
+                return ResourceManager.GetString("MissingSmtpDocRejectExtraError", resourceCulture);
             }
         }
         
@@ -311,36 +311,36 @@ namespace Evroria.IxraRix.Properties {
         /// <summary>
         ///   Looks up a localized string similar to -1.
         /// </summary>
-        internal static string SendDocuments_SOAP_KVITTERINGSTATUS_XKVITTERingStatus {
+        internal static string SendDocument_RejectedReceiptStatus {
             get {
-                return ResourceManager.GetString("SendDocuments_SOAP_KVITTERINGSTATUS_XKVITTERingStatus", resourceCulture);
+                return ResourceManager.GetString("SendDocument_RejectedReceiptStatus", resourceCulture);
             }
         }
         
         /// <summary>
         ///   Looks up a localized string similar to Document {1} rejected by {0}.
         /// </summary>
-        internal static string SMPT_Header_Subject {
+        internal static string SMTP_Header_Subject {
             get {
-                return ResourceManager.GetString("SMPT_Header_Subject", resourceCulture);
+                return ResourceManager.GetString("SMTP_Header_Subject", resourceCulture);
             }
         }
         
         /// <summary>
         ///   Looks up a localized string similar to |.
         /// </summary>
-        internal static string StringConcat {
+        internal static string SupportedCharsetsSeparator {
             get {
-                return ResourceManager.GetString("StringConcat", resourceCulture);
+                return ResourceManager.GetString("SupportedCharsetsSeparator", resourceCulture);
             }
         }
         
         /// <summary>
         ///   Looks up a localized string similar to text/xml; charset=utf-8.
         /// </summary>
-        internal static string URI_for_SOAPAction {
+        internal static string SoapContentType {
             get {
-                return ResourceManager.GetString("URI_for_SOAPAction", resourceCulture);
+                return ResourceManager.GetString("SoapContentType", resourceCulture);
             }
         }
         
