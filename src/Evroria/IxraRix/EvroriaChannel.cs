@@ -384,7 +384,7 @@ namespace Evroria.IxraRix
                 // A certificate without a private key cannot authenticate the client. It is
                 // cleared so that IsInitialized stays false.
                 if (!this.ClientCertificate.HasPrivateKey) {
-                    this.initErrors = string.Format(Resources.NoCertPrivateKey);
+                    this.initErrors = Resources.NoCertPrivateKey;
                     this.SetClientCertificate(null);
                     return false;
                 }
@@ -526,16 +526,16 @@ namespace Evroria.IxraRix
                     
                 
                 EvroriaDocument T = new EvroriaDocument(rxDoc.TType);
-                int tmp = 0;
+                int docTID = 0;
                 // The document id must parse as an int. A value such as "12a" or one beyond Int32
                 // range stops extraction with message 221, which reports the 1-based position of
                 // the document.
-                if (!int.TryParse(rxDoc.TID, out tmp)) {
+                if (!int.TryParse(rxDoc.TID, out docTID)) {
                     this.session.error = Utility.GetError(ErrNo.MimeAttachBadTID, rxDoc.TID, iterCounter);
                     extractStatus           = false;
                     break;
                 }
-                T.SetDocId(tmp);
+                T.SetDocId(docTID);
                 T.SetCharSet(rxDoc.Charset);
                 T.SetFileContent(rxDoc.Content);
                	T.SetFileName(rxDoc.TFileName);
@@ -769,7 +769,7 @@ namespace Evroria.IxraRix
             req.UserAgent        = HttpUserAgent;
             req.Method           = Resources.HTTP_Method;
             req.ContentType      = contentType;
-            req.ContentLength    = (long) requestBody.Length;
+            req.ContentLength    = requestBody.Length;
             // The properties hold seconds and HttpWebRequest expects milliseconds. For example,
             // the default of 30 becomes 30000.
             req.Timeout          = this.httpTimeout * 1000;

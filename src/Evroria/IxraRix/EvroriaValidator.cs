@@ -253,7 +253,7 @@ namespace Evroria.IxraRix
             // Reads documentCharSet from the original declaration, then rewrites the declaration's
             // encoding to UTF-8, or inserts a 1.0 UTF-8 declaration before the root when none
             // exists. It then sets the DOC_VIG_XPATH node's text.
-            XmlNode tmpNode;
+            XmlNode vigenciaNode;
 
             //Save document charset
             this.documentCharSet = InputChecks.GetXmlDocCharSet(xmlDoc);
@@ -271,11 +271,11 @@ namespace Evroria.IxraRix
 	        }
 
             //Vigencia
-	        tmpNode = xmlDoc.SelectSingleNode(EvroriaValidator.DOC_VIG_XPATH);
+	        vigenciaNode = xmlDoc.SelectSingleNode(EvroriaValidator.DOC_VIG_XPATH);
 	        // When the node is absent nothing happens. When present, its whole text is replaced by
 	        // the Enc.UTF8 value.
-	        if (tmpNode != null)
-	        {   tmpNode.InnerText = Enc.UTF8;
+	        if (vigenciaNode != null)
+	        {   vigenciaNode.InnerText = Enc.UTF8;
 	        }
 
 	        return;
