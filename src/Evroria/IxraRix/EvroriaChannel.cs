@@ -594,7 +594,7 @@ namespace Evroria.IxraRix
             SoapEnvelope cmdBody = new SoapEnvelope(SoapCommand.MarkReceived, this.SoapUsername, this.SoapPassword, null);
             
             
-            cmdBody.SetSendDocumentParameters(null, docID, null, null);
+            cmdBody.AddDocumentInfo(null, docID, null, null);
             
             this.session.SetSoapRequestEnvelope(cmdBody.GetSoapEnvelope());
             DoSoapRequest(Resources.SoapContentType, Encoding.UTF8.GetBytes(this.session.SoapRequestEnvelope), false);
@@ -685,7 +685,7 @@ namespace Evroria.IxraRix
              */
             SoapEnvelope cmdBody = new SoapEnvelope(SoapCommand.SendDocument, this.SoapUsername, this.SoapPassword, TD.LastValidationEDocType);
             
-            cmdBody.SetSendDocumentParameters(TD.LastValidationEDocType, 0, fileName, Resources.UploadCharSet);
+            cmdBody.AddDocumentInfo(TD.LastValidationEDocType, 0, fileName, Resources.UploadCharSet);
             
             this.session.SetSoapRequestEnvelope(cmdBody.GetSoapEnvelope());
             

@@ -62,7 +62,7 @@ namespace Evroria.IxraRix
         }
 
         /// <summary>For SendDocument and MarkReceived commands</summary>
-        public void SetSendDocumentParameters(string docType, int docID, string fileName, string charSet)
+        public void AddDocumentInfo(string docType, int docID, string fileName, string charSet)
         {
             _documents.Add(new EnvelopeDocument(docType, docID, fileName, charSet));
         }
